@@ -59,7 +59,7 @@ public class ZipMethodTests
     [Fact]
     public void ExtractUnpacksTheArchiveIntoTheFolder()
     {
-        string source = NewFolder(), target = NewFolder() + "x";
+        string source = NewFolder(), target = Path.Combine(NewFolder(), "x");
         File.WriteAllText(Path.Combine(source, "a.txt"), "a");
         ZipFile.CreateFromDirectory(source, target + ".zip");
 
@@ -71,7 +71,7 @@ public class ZipMethodTests
     [Fact]
     public void ExtractDoesNothingWithoutTheArchive()
     {
-        string target = NewFolder() + "x";
+        string target = Path.Combine(NewFolder(), "x");
 
         new ZipMethod { sourceDir = target + ".zip", targetDir = target, setKeyInp = "2" }.ProcessZip();
 
