@@ -63,7 +63,8 @@ public class ZipMethodTests
         File.WriteAllText(Path.Combine(source, "a.txt"), "a");
         ZipFile.CreateFromDirectory(source, target + ".zip");
 
-        new ZipMethod { sourceDir = target + ".zip", targetDir = target, setKeyInp = "2" }.ProcessZip();
+        // sourceDir is a folder, as Main sets it; the archive is targetDir + ".zip".
+        new ZipMethod { sourceDir = source, targetDir = target, setKeyInp = "2" }.ProcessZip();
 
         Assert.Equal("a", File.ReadAllText(Path.Combine(target, "a.txt")));
     }
